@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Text.Json;
 using BepInEx.Unity.IL2CPP;
+using BepInEx.Unity.IL2CPP.Utils.Collections;
 using Xunit;
 
 // HookStatus, the coroutine factory, Paths and the environment are process-wide.
@@ -49,5 +51,29 @@ public class Il2CppTests
         HookStatus.MarkChainloaderExecuted();
         Assert.Contains("\"Status\":\"loaded\"", JsonSerializer.Serialize(written));
         Assert.Equal(fileBefore, File.ReadAllText(statePath));
+    }
+
+    // The factory is process-wide and registers once, so its cases run in this order.
+    [Fact]
+    public void OneFactoryRegistersAndItsDriverStepsARoutine()
+    {
+        var first = new Il2CppSystem.Object();
+        var second = new Il2CppSystem.Object();
+        Assert.Null(ManagedEnumeratorDriverFactory.Create(new[] { first }.GetEnumerator()));
+
+        Func<IEnumerator, IManagedEnumeratorDriver> factory =
+            routine => routine is null ? null : new ManagedEnumeratorDriver(routine);
+        ManagedEnumeratorDriverFactory.SetFactory(factory);
+        var driver = ManagedEnumeratorDriverFactory.Create(new[] { first, second }.GetEnumerator());
+        Assert.True(driver.MoveNext());
+        Assert.Same(first, driver.Current);
+        Assert.True(driver.MoveNext());
+        Assert.Same(second, driver.Current);
+        Assert.False(driver.MoveNext());
+
+        ManagedEnumeratorDriverFactory.SetFactory(factory);
+        Assert.Throws<InvalidOperationException>(
+            () => ManagedEnumeratorDriverFactory.SetFactory(routine => new ManagedEnumeratorDriver(routine)));
+        Assert.Throws<InvalidOperationException>(() => ManagedEnumeratorDriverFactory.Create(null));
     }
 }
